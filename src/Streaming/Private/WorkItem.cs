@@ -1,0 +1,61 @@
+using System;
+using System.Threading;
+
+namespace Telvonex.MediaEngine.Streaming.Private
+{
+    /// <summary>
+    /// Unit of work with its result, error and completion flag. AsyncWaitHandle throws when no wait
+    /// handle exists, so only items built with one can be waited on. Dispose releases that handle
+    /// if present.
+    /// </summary>
+    internal class WorkItem : IAsyncResult, IDisposable
+    {
+        private readonly ManualResetEvent waitHandle;
+        private readonly object syncRoot;
+
+        public SynchronizationContext CallingContext { get; set; }
+        public Exception Error { get; set; }
+        public bool IsCompleted { get; set; }
+        public WaitHandle AsyncWaitHandle
+        {
+            get
+            {
+                if (this.waitHandle == null)
+                    throw new InvalidOperationException("WorkItem needs to be constructed with the awaitable parameter set to true in order to acces the AsyncWaitHandle");
+
+                lock (this.syncRoot)
+                { return this.waitHandle; }
+            }
+        }
+        object IAsyncResult.AsyncState { get; }
+        bool IAsyncResult.CompletedSynchronously { get; }
+        public object Result { get; set; }
+        public Func<object> Work { get; }
+        public string Description { get; }
+        public AsyncCallback Callback { get; }
+
+        public void Dispose()
+        {
+            var wh = this.waitHandle;
+            if (wh != null)
+                wh.Dispose();
+        }
+
+        /// <summary>
+        /// IsCompleted is set before the handle is signalled, so a thread released by the wait
+        /// already sees the item as completed.
+        /// </summary>
+        public void SetCompletedEvent()
+        {
+            lock (this.syncRoot)
+            {
+                this.IsCompleted = true;
+                var wh = this.waitHandle;
+                if (wh == null)
+                    return;
+
+                wh.Set();
+            }
+        }
+    }
+}
