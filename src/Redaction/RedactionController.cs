@@ -3,7 +3,6 @@ using System.Linq;
 using Telvonex.Core.Contracts;
 using Telvonex.Core.Logging;
 using Telvonex.MediaEngine.Redaction.Data;
-using MediaEngine_Intermediate_DirectShow = Telvonex.MediaEngine.Intermediate.DirectShow;
 
 namespace Telvonex.MediaEngine.Redaction
 {

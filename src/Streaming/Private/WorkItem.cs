@@ -13,6 +13,20 @@ namespace Telvonex.MediaEngine.Streaming.Private
         private readonly ManualResetEvent waitHandle;
         private readonly object syncRoot;
 
+        /// <summary>
+        /// An awaitable item is waited on through its handle and gets no calling context; any other
+        /// item has no handle and keeps the context its callback is posted to.
+        /// </summary>
+        public WorkItem(Func<object> work, AsyncCallback callback, SynchronizationContext callingContext, bool isAwaitable, string description)
+        {
+            this.Work = work;
+            this.Callback = callback;
+            this.Description = description;
+            this.syncRoot = new object();
+            this.waitHandle = isAwaitable ? new ManualResetEvent(false) : null;
+            this.CallingContext = isAwaitable ? null : callingContext;
+        }
+
         public SynchronizationContext CallingContext { get; set; }
         public Exception Error { get; set; }
         public bool IsCompleted { get; set; }
