@@ -26,5 +26,12 @@ namespace Telvonex.MediaEngine.Tests
             Assert.False((RenderSurfaceId)7 == noSurface);
             Assert.True(noSurface == null);
         }
+
+        [Fact]
+        public void ToString_NamesTheKindOfId()
+        {
+            Assert.Equal("RenderWindow#3", ((RenderWindowId)3).ToString());
+            Assert.Equal("RenderSurface#3", ((RenderSurfaceId)3).ToString());
+        }
     }
 }

@@ -69,7 +69,7 @@ namespace Telvonex.MediaEngine.Services.Rendering
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "RenderSurface#{0}", this.id);
+            return string.Format(CultureInfo.InvariantCulture, "RenderWindow#{0}", this.id);
         }
     }
 }

@@ -197,7 +197,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
         {
             get
             {
-                long? longResult = this.directShowDispatcher.DoWorkItem<long>(() => this.directShowBridge?.GetCurrentUtcPositionFromRenderer());
+                long? longResult = this.directShowDispatcher.DoWorkItem<long?>(() => this.directShowBridge?.GetCurrentUtcPositionFromRenderer());
                 return longResult.HasValue ? new DateTime(longResult.Value, DateTimeKind.Utc) : (DateTime?)null;
             }
         }
