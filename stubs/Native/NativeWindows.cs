@@ -211,20 +211,20 @@ namespace MediaEngine_Intermediate_Utility
         /// </summary>
         public static bool IsWindowVisible(IntPtr handle)
         {
-            for (var current = handle; NativeWindowTable.TryGet(current, out var window); current = window.Parent)
+            if (!NativeWindowTable.TryGet(handle, out var window))
+            {
+                return false;
+            }
+
+            for (; window != null; NativeWindowTable.TryGet(window.Parent, out window))
             {
                 if (!window.IsVisible)
                 {
                     return false;
                 }
-
-                if (!NativeWindowTable.TryGet(window.Parent, out _))
-                {
-                    return true;
-                }
             }
 
-            return false;
+            return true;
         }
 
         public static bool GetClientSurfaceSize(IntPtr handle, ref Size size)
