@@ -38,9 +38,11 @@ namespace Telvonex.MediaEngine.Tests
 
             var wrapped = Assert.Throws<MediaStreamException>(() => dispatcher.DoWorkItem<object>(() => throw failure));
             var asThrown = Assert.Throws<MediaStreamException>(() => dispatcher.DoWorkItem<object>(() => throw streamFailure));
+            var fromAction = Assert.Throws<MediaStreamException>(() => dispatcher.DoWorkItem(() => { throw failure; }));
 
             Assert.Same(failure, wrapped.InnerException);
             Assert.Same(streamFailure, asThrown);
+            Assert.Same(failure, fromAction.InnerException);
         }
 
         [Fact]

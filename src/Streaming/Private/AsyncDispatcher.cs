@@ -263,6 +263,8 @@ namespace Telvonex.MediaEngine.Streaming.Private
             {
                 if (item.Error != null)
                 {
+                    item.Dispose();
+
                     // A MediaStreamException from the work is rethrown as it is so callers can
                     // catch it by type; any other error is wrapped with the original as its inner
                     // exception.
@@ -279,8 +281,6 @@ namespace Telvonex.MediaEngine.Streaming.Private
                 // A null result becomes default(T), so a value-type T gets zero rather than
                 // throwing; a non-null result of the wrong type throws InvalidCastException.
                 T result = item.Result == null ? default : (T)item.Result;
-                // The item is disposed only on success; when an error is rethrown above, it is not
-                // disposed here.
                 item.Dispose();
                 return result;
             }
@@ -313,6 +313,9 @@ namespace Telvonex.MediaEngine.Streaming.Private
                     result?.AsyncWaitHandle.WaitOne(Timeout.Infinite, true);
                     Log.Warn("Recovered from assumed deadlock");
                 }
+
+                // Any exception from the work is rethrown on the caller's thread here.
+                EndWorkItem<object>(result);
             }
         }
 
@@ -414,16 +417,20 @@ namespace Telvonex.MediaEngine.Streaming.Private
 
                     IntPtr handle = this.workItemEvent.SafeWaitHandle.DangerousGetHandle();
                     
-                    // Wait for graph events or a new work item; on timeout run the periodic callback.
-                    while (this.directShowBridge.WaitForEvents(handle) == WaitTimeout)
+                    try
                     {
-                        // Call periodic
-                        this.periodicCallback();
+                        // Wait for graph events or a new work item; on timeout run the periodic callback.
+                        while (this.directShowBridge.WaitForEvents(handle) == WaitTimeout)
+                        {
+                            // Call periodic
+                            this.periodicCallback();
+                        }
                     }
-                    
-                    // Skipped if WaitForEvents or the periodic callback throws, which leaves the
-                    // reference count raised.
-                    this.workItemEvent.SafeWaitHandle.DangerousRelease();
+                    finally
+                    {
+                        // Runs even if WaitForEvents or the periodic callback throws.
+                        this.workItemEvent.SafeWaitHandle.DangerousRelease();
+                    }
                     
                     this.directShowBridge.PumpPendingEvents();
                     return true;
