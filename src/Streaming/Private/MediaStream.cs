@@ -389,23 +389,28 @@ namespace Telvonex.MediaEngine.Streaming.Private
 
         public void Pause(bool synchronizePosition)
         {
+            IAsyncResult synchronousPause = null;
             this.WhenNotClosing(desc =>
             {
                 if (synchronizePosition)
                 {
-                    // This runs synchronously so that positionInTicks already reflects the paused
-                    // frame when Pause returns.
-                    this.directShowDispatcher.DoWorkItem(() =>
+                    // This is only queued under isClosingLock and waited for below, outside it,
+                    // because the worker takes that lock while it opens or closes.
+                    synchronousPause = this.directShowDispatcher.EnqueueWorkItem(() =>
                     {
                         this.directShowBridge?.Pause();
                         this.SynchronizePosition();
-                    }, desc);
+                    }, null, true, desc);
                 }
                 else
                 {
                     this.EnqueueWorkItem(() => this.directShowBridge?.Pause(), desc);
                 }
             });
+
+            // The wait makes positionInTicks already reflect the paused frame when Pause returns.
+            synchronousPause?.AsyncWaitHandle.WaitOne();
+            AsyncDispatcher.EndWorkItem<object>(synchronousPause);
         }
 
         public void Play()
@@ -463,7 +468,9 @@ namespace Telvonex.MediaEngine.Streaming.Private
                 }
 
                 this.dewarpRuntimeControl?.Dispose();
+                this.dewarpRuntimeControl = null;
                 this.redactionRuntimeControl?.Dispose();
+                this.redactionRuntimeControl = null;
 
                 Log.Debug("Deallocating graph manager");
 
@@ -680,7 +687,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
         private static int ConvertToDirectShowVolume(int volume)
         {
             // DirectShow accepts values from 0 to -10000. 0 means 100 % volume, -10000 means 0 % volume
-            return -50 * (100 - volume);
+            return -100 * (100 - volume);
         }
 
         /// <summary>
