@@ -24,6 +24,8 @@ namespace Telvonex.MediaEngine.Streaming
                 // here.
                 writer.Write(imageBuffer[0] + 14);
                 writer.Write(imageBuffer, 0, imageBuffer.Length);
+                // The decoder reads from the current position, so it starts at the file header.
+                memoryStream.Position = 0;
                 BitmapImage bitmapSource = new BitmapImage();
                 {
                     bitmapSource.BeginInit();

@@ -50,12 +50,21 @@ namespace Telvonex.MediaEngine.Streaming
         public IAsyncResult BeginOpen(StreamConfiguration streamConfiguration, AsyncCallback callback, CancellationToken ct)
         {
             // The lock stays held after this method returns and is released only in EndOpen. Each
-            // BeginOpen must therefore be paired with EndOpen.
+            // BeginOpen that returns must therefore be paired with EndOpen; one that throws
+            // releases it here.
             Monitor.Enter(this.sync);
-            ct.ThrowIfCancellationRequested();
+            try
+            {
+                ct.ThrowIfCancellationRequested();
 
-            this.StreamConfiguration = streamConfiguration;
-            return this.mediaStream.BeginOpen(streamConfiguration, callback);
+                this.StreamConfiguration = streamConfiguration;
+                return this.mediaStream.BeginOpen(streamConfiguration, callback);
+            }
+            catch
+            {
+                Monitor.Exit(this.sync);
+                throw;
+            }
         }
 
         public IStreamRuntimeControl EndOpen(IAsyncResult ar)
