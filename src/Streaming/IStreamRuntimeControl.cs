@@ -59,7 +59,7 @@ namespace Telvonex.MediaEngine.Streaming
 
         void ForcePause();
 
-        Point GetImageCoordinates(Point imagePoint);
+        Point GetImageCoordinates(Point windowPoint);
 
         BitmapSource GetSnapshot();
 

@@ -147,7 +147,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
         /// </summary>
         /// <param name="work">The work to be performed.</param>
         /// <param name="callback">An optional asynchronous callback, to be called when the work is complete.</param>
-        /// <param name="isExclusive">If <c>true</c> Work item is created with no specified context (NULL),
+        /// <param name="isAwaitable">If <c>true</c> Work item is created with no specified context (NULL),
         /// If <c>false</c>, it acquires current context and it is invoked in the context on the callback Begin/End methods.</param>
         /// <param name="description">Optional description of <see cref="WorkItem"/>.</param>
         /// <returns>An <see cref="IAsyncResult"/> that can be used to poll or wait for results,
@@ -156,10 +156,10 @@ namespace Telvonex.MediaEngine.Streaming.Private
         public IAsyncResult EnqueueWorkItem(
             Action work,
             AsyncCallback callback = null,
-            bool isExclusive = false,
+            bool isAwaitable = false,
             [CallerMemberName] string description = "")
         {
-            return this.EnqueueWorkItem(Wrap(work), callback, isExclusive, description);
+            return this.EnqueueWorkItem(Wrap(work), callback, isAwaitable, description);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
         /// </summary>
         /// <param name="work">The work to be performed.</param>
         /// <param name="callback">An optional asynchronous callback, to be called when the work is complete.</param>
-        /// <param name="isExclusive">If <c>true</c> Work item is created with no specified context (NULL),
+        /// <param name="isAwaitable">If <c>true</c> Work item is created with no specified context (NULL),
         /// If <c>false</c>, it acquires current context and it is invoked in the context on the callback Begin/End methods.</param>
         /// <param name="description">Optional description of <see cref="WorkItem"/>.</param>
         /// <returns>A <see cref="WorkItem"/> which can be passed to
@@ -244,10 +244,10 @@ namespace Telvonex.MediaEngine.Streaming.Private
         public static WorkItem CreateWorkItem(
             Action work,
             AsyncCallback callback = null,
-            bool isExclusive = false,
+            bool isAwaitable = false,
             string description = "")
         {
-            return CreateWorkItem(Wrap(work), callback, isExclusive, description);
+            return CreateWorkItem(Wrap(work), callback, isAwaitable, description);
         }
 
         /// <summary>

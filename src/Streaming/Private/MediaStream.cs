@@ -197,8 +197,8 @@ namespace Telvonex.MediaEngine.Streaming.Private
         {
             get
             {
-                long? longResult = this.directShowDispatcher.DoWorkItem<long?>(() => this.directShowBridge?.GetCurrentUtcPositionFromRenderer());
-                return longResult.HasValue ? new DateTime(longResult.Value, DateTimeKind.Utc) : (DateTime?)null;
+                long? utcTicks = this.directShowDispatcher.DoWorkItem<long?>(() => this.directShowBridge?.GetCurrentUtcPositionFromRenderer());
+                return utcTicks.HasValue ? new DateTime(utcTicks.Value, DateTimeKind.Utc) : (DateTime?)null;
             }
         }
 
@@ -382,9 +382,9 @@ namespace Telvonex.MediaEngine.Streaming.Private
             return this.directShowDispatcher.DoWorkItem<BitmapSource>(this.GetSnapshotInternal);
         }
 
-        public Point GetImageCoordinates(Point imagePoint)
+        public Point GetImageCoordinates(Point windowPoint)
         {
-            return this.directShowDispatcher.DoWorkItem<Point>(() => this.directShowBridge?.GetImageCoords(imagePoint) ?? new Point());
+            return this.directShowDispatcher.DoWorkItem<Point>(() => this.directShowBridge?.GetImageCoords(windowPoint) ?? new Point());
         }
 
         public void Pause(bool synchronizePosition)

@@ -137,15 +137,14 @@ namespace Telvonex.MediaEngine.Services.Rendering.Private
                 // The FromAsync state argument is unused; the lambda passes ct as BeginOpen's
                 // third argument. ConfigureAwait(true) resumes on the captured context, so the
                 // StreamController is built there.
-                var controller = await Task.Factory.FromAsync(
+                var streamRuntimeControl = await Task.Factory.FromAsync(
                         (configArgs, callback, obj) => renderSurface.BeginOpen(configArgs, callback, ct),
                         renderSurface.EndOpen,
                         configuration, null)
                     .ConfigureAwait(true);
                 ct.ThrowIfCancellationRequested();
 
-                var streamController = new StreamController(controller, id, configuration);
-                return streamController;
+                return new StreamController(streamRuntimeControl, id, configuration);
             }
             catch (AggregateException e)
             {
@@ -240,15 +239,15 @@ namespace Telvonex.MediaEngine.Services.Rendering.Private
             var y = (int)position.Y;
             var width = (int)size.Width;
             var height = (int)size.Height;
-            var ru = position.X - x;
-            var rd = position.Y - y;
+            var fractionX = position.X - x;
+            var fractionY = position.Y - y;
 
-            if (ru > 0)
+            if (fractionX > 0)
             {
                 width++;
             }
 
-            if (rd > 0)
+            if (fractionY > 0)
             {
                 height++;
             }

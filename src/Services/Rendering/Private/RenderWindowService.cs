@@ -51,7 +51,7 @@ namespace Telvonex.MediaEngine.Services.Rendering.Private
         /// The handle is narrowed to int for the id. IntPtr.ToInt32 throws OverflowException in a
         /// 64-bit process when the value does not fit.
         /// </summary>
-        public RenderWindowId RenderWindowId => (RenderWindowId)((IntPtr)this.handle).ToInt32();
+        public RenderWindowId RenderWindowId => (RenderWindowId)this.handle.ToInt32();
 
         /// <summary>
         /// Shows the window
@@ -102,23 +102,23 @@ namespace Telvonex.MediaEngine.Services.Rendering.Private
         /// <summary>
         /// Creates the native window. Do not pass negative values for size
         /// </summary>
-        private IntPtr CreateRenderWindow(Point position, Size _size)
+        private IntPtr CreateRenderWindow(Point position, Size size)
         {
             // Same pixel rounding as RenderService: position (3.2, 4.0) with size (640, 480) gives
             // x=3, y=4, width 641 and height 480.
             var x = (int)position.X;
             var y = (int)position.Y;
-            var width = (int)_size.Width;
-            var height = (int)_size.Height;
-            var ru = position.X - x;
-            var rd = position.Y - y;
+            var width = (int)size.Width;
+            var height = (int)size.Height;
+            var fractionX = position.X - x;
+            var fractionY = position.Y - y;
 
-            if (ru > 0)
+            if (fractionX > 0)
             {
                 width++;
             }
 
-            if (rd > 0)
+            if (fractionY > 0)
             {
                 height++;
             }
