@@ -27,17 +27,15 @@ namespace Telvonex.MediaEngine.Streaming
                 // The decoder reads from the current position, so it starts at the file header.
                 memoryStream.Position = 0;
                 BitmapImage bitmapSource = new BitmapImage();
-                {
-                    bitmapSource.BeginInit();
-                    bitmapSource.StreamSource = memoryStream;
-                    // OnLoad decodes everything during EndInit, which is required because the
-                    // stream is disposed when the using block ends.
-                    bitmapSource.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmapSource.EndInit();
-                    // Freezing makes the image read-only, so it can be used from threads other
-                    // than the one that created it.
-                    bitmapSource.Freeze();
-                }
+                bitmapSource.BeginInit();
+                bitmapSource.StreamSource = memoryStream;
+                // OnLoad decodes everything during EndInit, which is required because the
+                // stream is disposed when the using block ends.
+                bitmapSource.CacheOption = BitmapCacheOption.OnLoad;
+                bitmapSource.EndInit();
+                // Freezing makes the image read-only, so it can be used from threads other
+                // than the one that created it.
+                bitmapSource.Freeze();
 
                 return bitmapSource;
             }

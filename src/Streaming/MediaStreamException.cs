@@ -1,8 +1,6 @@
 using Telvonex.MediaEngine.Streaming.Data;
 using System;
 using System.Globalization;
-using System.Security;
-using System.Security.Permissions;
 
 namespace Telvonex.MediaEngine.Streaming
 {

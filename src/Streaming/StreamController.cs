@@ -4,7 +4,6 @@ using Telvonex.MediaEngine.Redaction;
 using Telvonex.MediaEngine.Services.Rendering;
 using Telvonex.MediaEngine.Streaming.Data;
 using Telvonex.MediaEngine.Streaming.Events;
-using MediaEngine_Intermediate_DirectShow;
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -101,13 +100,13 @@ namespace Telvonex.MediaEngine.Streaming
             }
         }
 
-        public System.Windows.Size DecodedVideoSize { get { return streamRuntimeControl.DecodedVideoSize; } }
+        public Size DecodedVideoSize { get { return streamRuntimeControl.DecodedVideoSize; } }
 
-        public System.Windows.Size RenderedVideoSize { get { return streamRuntimeControl.RenderedVideoSize; } }
+        public Size RenderedVideoSize { get { return streamRuntimeControl.RenderedVideoSize; } }
 
-        public System.Windows.Rect DestinationRectangle { get { return streamRuntimeControl.DestinationRectangle; } }
+        public Rect DestinationRectangle { get { return streamRuntimeControl.DestinationRectangle; } }
 
-        public System.Windows.Rect SourceRectangle { get { return streamRuntimeControl.SourceRectangle; } }
+        public Rect SourceRectangle { get { return streamRuntimeControl.SourceRectangle; } }
 
         public FilterGraphState GraphState { get { return streamRuntimeControl.GraphState; } }
 

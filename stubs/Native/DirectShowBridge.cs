@@ -177,7 +177,7 @@ namespace MediaEngine_Intermediate_DirectShow
 
         public void SetPosition(long ticks) => this.position = ticks;
 
-        public long? GetCurrentUtcPositionFromRenderer() => this.isUsingNewRecordingApi ? this.position : (long?)null;
+        public long? GetCurrentUtcPositionFromRenderer() => this.isUsingNewRecordingApi ? this.position : null;
 
         public double GetPlaybackRate() => this.playbackRate;
 

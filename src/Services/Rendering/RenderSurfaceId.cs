@@ -1,6 +1,4 @@
-using Telvonex.MediaEngine.Utility;
 using System.Globalization;
-using System.Linq;
 
 namespace Telvonex.MediaEngine.Services.Rendering
 {

@@ -1,5 +1,4 @@
 using System.Globalization;
-using Telvonex.MediaEngine.Utility;
 
 namespace Telvonex.MediaEngine.Services.Rendering
 {

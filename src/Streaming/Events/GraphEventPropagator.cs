@@ -3,8 +3,6 @@ using System.Windows.Threading;
 
 using Telvonex.Core.Logging;
 
-using Telvonex.Core;
-
 using Telvonex.MediaEngine.Streaming.Data;
 
 namespace Telvonex.MediaEngine.Streaming.Events
@@ -101,7 +99,7 @@ namespace Telvonex.MediaEngine.Streaming.Events
                 case GraphEventCode.ErrorStillPlaying:
                 case GraphEventCode.VideoMixingRendererReconnectionFailed:
                     // For these events param1 carries the error code handed to the client.
-                    OnGraphError?.Invoke((GraphEventCode)eventCode, param1);
+                    OnGraphError?.Invoke(eventInfo, param1);
                     break;
 
                 case GraphEventCode.Complete:

@@ -1,7 +1,6 @@
 namespace Telvonex.MediaEngine.Streaming.Private
 {
     using System;
-    using System.Diagnostics;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.CompilerServices;
     using Telvonex.Core.Contracts;
@@ -198,7 +197,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
             get
             {
                 long? utcTicks = this.directShowDispatcher.DoWorkItem<long?>(() => this.directShowBridge?.GetCurrentUtcPositionFromRenderer());
-                return utcTicks.HasValue ? new DateTime(utcTicks.Value, DateTimeKind.Utc) : (DateTime?)null;
+                return utcTicks.HasValue ? new DateTime(utcTicks.Value, DateTimeKind.Utc) : null;
             }
         }
 

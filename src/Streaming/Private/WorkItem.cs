@@ -50,9 +50,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
 
         public void Dispose()
         {
-            var wh = this.waitHandle;
-            if (wh != null)
-                wh.Dispose();
+            this.waitHandle?.Dispose();
         }
 
         /// <summary>
@@ -64,11 +62,7 @@ namespace Telvonex.MediaEngine.Streaming.Private
             lock (this.syncRoot)
             {
                 this.IsCompleted = true;
-                var wh = this.waitHandle;
-                if (wh == null)
-                    return;
-
-                wh.Set();
+                this.waitHandle?.Set();
             }
         }
     }

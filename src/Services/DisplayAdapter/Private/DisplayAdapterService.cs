@@ -1,4 +1,3 @@
-using Telvonex.MediaEngine.Services.DisplayAdapter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
